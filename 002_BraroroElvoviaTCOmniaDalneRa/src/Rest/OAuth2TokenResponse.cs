@@ -1,0 +1,15 @@
+namespace Braroro.Elvovia.TC.Omnia.DalneRa.Rest
+{
+    /// <summary>
+    /// Token endpoint response; property names match the JSON fields.
+    /// </summary>
+    public class OAuth2TokenResponse
+    {
+        public string access_token { get; set; }
+        public int expires_in { get; set; }
+        public int refresh_expires_in { get; set; }
+        public string refresh_token { get; set; }
+        public string token_type { get; set; }
+        public string session_state { get; set; }
+    }
+}
