@@ -66,12 +66,12 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network
         private Dictionary<long, DaltavanArea> ImportAreas(FeatureCollection areas)
         {
             var retVal = new Dictionary<long,DaltavanArea>();
-            if (areas == null || areas.Features == null)
+            if (areas == null)
             {
                 return retVal;
             }
             var count = 0;
-            foreach (IFeature feat in areas.Features)
+            foreach (IFeature feat in areas)
             {
                 try
                 {
@@ -96,19 +96,19 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network
             }
             // The total includes duplicates, invalid features and failures, so "Imported 3 / 5"
             // means two features were dropped.
-            Logger.Debug($"Imported {count} / {areas.Features.Count} Areas");
+            Logger.Debug($"Imported {count} / {areas.Count} Areas");
             return retVal;
         }
 
         private Dictionary<long, DaltavanNode> ImportNodes(FeatureCollection nodes)
         {
             var retVal = new Dictionary<long, DaltavanNode>();
-            if (nodes == null || nodes.Features == null)
+            if (nodes == null)
             {
                 return retVal;
             }
             var count = 0;
-            foreach (IFeature feat in nodes.Features)
+            foreach (IFeature feat in nodes)
             {
                 try
                 {
@@ -127,14 +127,14 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network
                     Logger.Warn($"Node Import - Feature counter {count}", e);
                 }
             }
-            Logger.Debug($"Imported {count} / {nodes.Features.Count} Nodes");
+            Logger.Debug($"Imported {count} / {nodes.Count} Nodes");
             return retVal;
         }
 
         private Dictionary<long, DaltavanLink> ImportLinks(FeatureCollection links, Dictionary<long,DaltavanArea> areas, Dictionary<long, DaltavanNode> nodes)
         {
             var retVal = new Dictionary<long, DaltavanLink>();
-            if (links == null || links.Features == null)
+            if (links == null)
             {
                 return retVal;
             }
@@ -142,7 +142,7 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network
             // dictionary has that key; otherwise Area stays as the constructor set it.
             var areaId = 1;
             var count = 0;
-            foreach (IFeature feat in links.Features)
+            foreach (IFeature feat in links)
             {
                 try
                 {
@@ -184,19 +184,19 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network
                     Logger.Warn($"Link Import - Feature counter {count}", e);
                 }
             }
-            Logger.Debug($"Imported {count} / {links.Features.Count} Links");
+            Logger.Debug($"Imported {count} / {links.Count} Links");
             return retVal;
         }
 
         private Dictionary<long, DaltavanTurn> ImportTurns(FeatureCollection turns, Dictionary<long, DaltavanNode> nodes, Dictionary<long, DaltavanLink> links)
         {
             var retVal = new Dictionary<long, DaltavanTurn>();
-            if (turns == null || turns.Features == null)
+            if (turns == null)
             {
                 return retVal;
             }
             var count = 0;
-            foreach (IFeature feat in turns.Features)
+            foreach (IFeature feat in turns)
             {
                 try
                 {
@@ -240,7 +240,7 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network
                     Logger.Warn($"Turn Import - Feature counter {count}", e);
                 }
             }
-            Logger.Debug($"Imported {count} / {turns.Features.Count} Turns");
+            Logger.Debug($"Imported {count} / {turns.Count} Turns");
             return retVal;
         }
     }

@@ -65,15 +65,15 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network {
       foreach (Asset area in areas.Values) {
         try {
           IAttributesTable attributesTable = new AttributesTable();
-          attributesTable.AddAttribute("OsmId", area.ExternalId);
-          attributesTable.AddAttribute("Name", area.Description);
-          attributesTable.AddAttribute("InternalName", area.Description);
+          attributesTable.Add("OsmId", area.ExternalId);
+          attributesTable.Add("Name", area.Description);
+          attributesTable.Add("InternalName", area.Description);
           // Areas are written flat: no parent hierarchy is exported.
-          attributesTable.AddAttribute("ParentId", "");
+          attributesTable.Add("ParentId", "");
 
           // Any classification outside the admin levels, including unknown ones, is exported as
           // "national".
-          attributesTable.AddAttribute("FunctionalClass",
+          attributesTable.Add("FunctionalClass",
             area.Classification switch {
               AssetClassificationType.Braroro_Elvovia_TC_OMNIA_DB_Geo_Classification_NATIONAL => "national",
               AssetClassificationType.Braroro_Elvovia_TC_OMNIA_DB_Geo_Classification_ADMIN_LEVEL3=> "admin_level3",
@@ -92,7 +92,7 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network {
             attributesTable
           );
 
-          featureCollection.Features.Add(feature);
+          featureCollection.Add(feature);
           count++;
         } catch(Exception e) {
           Logger.Warn($"Area Export - Feature counter {count}", e);
@@ -110,14 +110,14 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network {
       foreach (Asset node in nodes.Values) {
         try {
           IAttributesTable attributesTable = new AttributesTable();
-          attributesTable.AddAttribute("OsmId", node.ExternalId);
+          attributesTable.Add("OsmId", node.ExternalId);
 
           Feature feature = new Feature(
             node.Geometry != null ? new WKBReader().Read(node.Geometry.WKB) : null,
             attributesTable
           );
 
-          featureCollection.Features.Add(feature);
+          featureCollection.Add(feature);
           count++;
         }
         catch (Exception e) {
@@ -239,31 +239,31 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network {
           }
 
           IAttributesTable attributesTable = new AttributesTable();
-          attributesTable.AddAttribute("OsmId", road.ExternalId);
-          attributesTable.AddAttribute("EdgeId", road.ExternalId);
-          attributesTable.AddAttribute("FunctionalClass", functionalClass);
-          attributesTable.AddAttribute("Name", road.Description);
-          attributesTable.AddAttribute("InternalName", road.Description);
-          attributesTable.AddAttribute("Oneway", oneway);
+          attributesTable.Add("OsmId", road.ExternalId);
+          attributesTable.Add("EdgeId", road.ExternalId);
+          attributesTable.Add("FunctionalClass", functionalClass);
+          attributesTable.Add("Name", road.Description);
+          attributesTable.Add("InternalName", road.Description);
+          attributesTable.Add("Oneway", oneway);
           // MaxSpeed and Speed are both the carriageway limit; 0 means no SPEED_LIMIT parameter
           // was found.
-          attributesTable.AddAttribute("MaxSpeed", speedLimit);
-          attributesTable.AddAttribute("Ete", 0);
-          attributesTable.AddAttribute("Speed", speedLimit);
-          attributesTable.AddAttribute("Length", length);
-          attributesTable.AddAttribute("Lanes", lanes);
-          attributesTable.AddAttribute("AdminId", area.ExternalId);
-          attributesTable.AddAttribute("StartNodeId", from.ExternalId);
-          attributesTable.AddAttribute("EndNodeId", to.ExternalId);
+          attributesTable.Add("MaxSpeed", speedLimit);
+          attributesTable.Add("Ete", 0);
+          attributesTable.Add("Speed", speedLimit);
+          attributesTable.Add("Length", length);
+          attributesTable.Add("Lanes", lanes);
+          attributesTable.Add("AdminId", area.ExternalId);
+          attributesTable.Add("StartNodeId", from.ExternalId);
+          attributesTable.Add("EndNodeId", to.ExternalId);
 
-          GeoAPI.Geometries.IGeometry geometry = null;
+          NetTopologySuite.Geometries.Geometry geometry = null;
           if (road.Geometry != null) {
             geometry = new WKBReader().Read(road.Geometry.WKB);
           }
 
           IFeature feature = new Feature(geometry, attributesTable);
 
-          featureCollection.Features.Add(feature);
+          featureCollection.Add(feature);
           count++;
         } catch (Exception e) {
           Logger.Warn($"Road Export - Feature counter {count}", e);
@@ -326,29 +326,29 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network {
           }
 
           IAttributesTable attributesTable = new AttributesTable();
-          attributesTable.AddAttribute("OsmId", turn.ExternalId);
-          attributesTable.AddAttribute("ConditionId", turn.ExternalId);
-          attributesTable.AddAttribute("ConditionType", conditionType);
-          attributesTable.AddAttribute("OriginEdgeId", from.ExternalId);
-          attributesTable.AddAttribute("DestinationEdgeId", to.ExternalId);
+          attributesTable.Add("OsmId", turn.ExternalId);
+          attributesTable.Add("ConditionId", turn.ExternalId);
+          attributesTable.Add("ConditionType", conditionType);
+          attributesTable.Add("OriginEdgeId", from.ExternalId);
+          attributesTable.Add("DestinationEdgeId", to.ExternalId);
           // The vehicle flags are fixed for every turn and do not come from the asset data.
-          attributesTable.AddAttribute("ApplyToCar", true);
-          attributesTable.AddAttribute("ApplyToBus", true);
-          attributesTable.AddAttribute("ApplyToTaxi", true);
-          attributesTable.AddAttribute("ApplyToCarpool", true);
-          attributesTable.AddAttribute("ApplyToPedestrian", false);
-          attributesTable.AddAttribute("ApplyToTrucks", true);
-          attributesTable.AddAttribute("ApplyToThroughTraffic", false);
-          attributesTable.AddAttribute("ApplyToDelivery", true);
-          attributesTable.AddAttribute("ApplyToEmergency", true);
-          attributesTable.AddAttribute("ApplyToMotorcycle", true);
+          attributesTable.Add("ApplyToCar", true);
+          attributesTable.Add("ApplyToBus", true);
+          attributesTable.Add("ApplyToTaxi", true);
+          attributesTable.Add("ApplyToCarpool", true);
+          attributesTable.Add("ApplyToPedestrian", false);
+          attributesTable.Add("ApplyToTrucks", true);
+          attributesTable.Add("ApplyToThroughTraffic", false);
+          attributesTable.Add("ApplyToDelivery", true);
+          attributesTable.Add("ApplyToEmergency", true);
+          attributesTable.Add("ApplyToMotorcycle", true);
 
           Feature feature = new Feature(
             turn.Geometry != null ? new WKBReader().Read(turn.Geometry.WKB) : null,
             attributesTable
           );
 
-          featureCollection.Features.Add(feature);
+          featureCollection.Add(feature);
           count++;
         } catch (Exception e) {
           Logger.Warn($"Turn Export - Feature counter {count}", e);

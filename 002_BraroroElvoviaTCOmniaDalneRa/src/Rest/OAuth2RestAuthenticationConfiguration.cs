@@ -8,7 +8,7 @@ namespace Braroro.Elvovia.TC.Omnia.DalneRa.Rest
     /// identity server.
     /// </summary>
     [ConfigSection("OAuth2")]
-    public class OAuth2RestAuthenticationConfiguration : IRestAuthenticationConfiguration
+    public class OAuth2RestAuthenticationConfiguration : IRestAuthenticationConfiguration, IRestClientConfiguration
     {
         #region Public Properties
 

@@ -1,0 +1,17 @@
+#!/usr/bin/env bash
+# Builds everything and runs all tests. PostgreSQL with PostGIS is installed from Debian's packages when missing
+# and started on localhost; the "Neo" database gets the schema in 001_BraroroElvoviaTCOmniaValviRen/Neo.sql.
+set -euo pipefail
+cd "$(dirname "$0")"
+
+if ! ls /usr/share/postgresql/*/extension/postgis.control >/dev/null 2>&1; then
+  apt-get update
+  DEBIAN_FRONTEND=noninteractive apt-get install -y postgresql postgresql-postgis
+fi
+read -r version cluster < <(pg_lsclusters -h | head -n 1 | awk '{print $1, $2}')
+pg_ctlcluster "$version" "$cluster" start 2>/dev/null || pg_ctlcluster "$version" "$cluster" status >/dev/null
+su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'postgres'\""
+su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = 'Neo'\"" | grep -q 1 || su postgres -c "createdb Neo"
+su postgres -c "psql -q -d Neo" < 001_BraroroElvoviaTCOmniaValviRen/Neo.sql
+
+dotnet test BraroroElvoviaTCOmnia.slnx
