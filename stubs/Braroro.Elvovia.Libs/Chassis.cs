@@ -43,7 +43,7 @@ namespace Braroro.Elvovia.TC.Libs.MicroserviceChassis
             }
             catch (Exception e)
             {
-                Logger.Error("Service stopped on an error", e);
+                Logger.Error($"Service stopped: {e.Message}");
                 Environment.ExitCode = 1;
             }
         }
