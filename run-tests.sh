@@ -8,6 +8,7 @@ if ! ls /usr/share/postgresql/*/extension/postgis.control >/dev/null 2>&1; then
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y postgresql postgresql-postgis
 fi
+[ -n "$(pg_lsclusters -h)" ] || pg_createcluster "$(ls /usr/lib/postgresql | sort -V | tail -n 1)" main
 read -r version cluster < <(pg_lsclusters -h | head -n 1 | awk '{print $1, $2}')
 pg_ctlcluster "$version" "$cluster" start 2>/dev/null || pg_ctlcluster "$version" "$cluster" status >/dev/null
 su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'postgres'\""

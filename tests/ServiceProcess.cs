@@ -81,7 +81,10 @@ namespace Braroro.Elvovia.TC.Omnia.Tests
             {
                 kill(process.Id, 2);
             }
-            process.WaitForExit(30000);
+            if (!process.WaitForExit(30000))
+            {
+                process.Kill(true);
+            }
             process.WaitForExit();
             return process.ExitCode;
         }
