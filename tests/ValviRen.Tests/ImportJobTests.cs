@@ -28,16 +28,12 @@ namespace Braroro.Elvovia.TC.Omnia.Tests
         private static string Turn(int id, int from, int via, int to)
             => Feature($"\"id\":{id},\"fromlinkno\":{from},\"vianodeno\":{via},\"tolinkno\":{to},\"transportsystemset\":\"CAR\",\"validitytime\":\"\"");
 
-        private static string Run(string folder, int expectedExitCode = 0, params (string, string)[] settings)
+        private static string Run(string folder)
         {
             var all = new Dictionary<string, string> { ["ValviRen:ActivateTask"] = "true" };
-            foreach (var (key, value) in settings)
-            {
-                all[key] = value;
-            }
             using var service = new ServiceProcess(Program, folder, all);
             service.WaitFor("DaltavanNetworkAlignment started");
-            Assert.Equal(expectedExitCode, service.Stop());
+            Assert.Equal(0, service.Stop());
             return service.Output;
         }
 
