@@ -42,15 +42,16 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen
             {
                 Logger.Info("Start Network Align...");
 
-                // Any failure while aligning links is logged by message only and is not rethrown,
-                // so the service still completes.
+                // Any failure while aligning links is logged with its stack and rethrown, so the
+                // service fails instead of reporting a normal start.
                 AlignLinks();
 
                 Logger.Info("End Network Align");
             }
             catch (Exception ex)
             {
-                Logger.Error(ex.Message);
+                Logger.Error(ex);
+                throw;
             }
         }
 
@@ -107,15 +108,15 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen
                 sqlServerLink.BulkCopy(dtLinks);
 
                 Logger.Info("Updating S_ARC Table...");
-                // The envelope columns receive the from and to node coordinates as they are, so
-                // MinX is greater than MaxX when a link runs right to left. S_ARC_TT is emptied
-                // and refilled, so vendor links missing from this import lose their row there.
+                // The envelope columns take the smaller and the larger of the from and to node
+                // coordinates, whichever way the link runs. S_ARC_TT is emptied and refilled, so
+                // vendor links missing from this import lose their row there.
                 sqlServerCreateTableQuery = @"UPDATE S_ARC SET 
                                       S_ARC.length = Temp.length,
-                                      S_ARC.the_geom_Envelope_MinX = Temp.fx,
-                                      S_ARC.the_geom_Envelope_MinY = Temp.fy,
-                                      S_ARC.the_geom_Envelope_MaxX = Temp.tx,
-                                      S_ARC.the_geom_Envelope_MaxY = Temp.ty,
+                                      S_ARC.the_geom_Envelope_MinX = CASE WHEN Temp.fx < Temp.tx THEN Temp.fx ELSE Temp.tx END,
+                                      S_ARC.the_geom_Envelope_MinY = CASE WHEN Temp.fy < Temp.ty THEN Temp.fy ELSE Temp.ty END,
+                                      S_ARC.the_geom_Envelope_MaxX = CASE WHEN Temp.fx < Temp.tx THEN Temp.tx ELSE Temp.fx END,
+                                      S_ARC.the_geom_Envelope_MaxY = CASE WHEN Temp.fy < Temp.ty THEN Temp.ty ELSE Temp.fy END,
                                       S_ARC.the_geom = Temp.geom 
                                       FROM S_ARC Prim
                                       INNER JOIN TmpArcTable Temp ON (Temp.id = Prim.id_arc_vendor);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using NetTopologySuite.IO;
 using Newtonsoft.Json.Linq;
 using Npgsql;
@@ -15,6 +16,8 @@ namespace Braroro.Elvovia.TC.Omnia.Tests
     /// </summary>
     public class DatabaseJobTests
     {
+        private const string NeoConnection = "Host=localhost;Username=postgres;Password=postgres;Database=Neo";
+
         private readonly string folder = ServiceProcess.NewFolder();
 
         public DatabaseJobTests()
@@ -41,7 +44,7 @@ namespace Braroro.Elvovia.TC.Omnia.Tests
 
         private static void Execute(string sql, params object[] values)
         {
-            using var connection = new NpgsqlConnection("Host=localhost;Username=postgres;Password=postgres;Database=Neo");
+            using var connection = new NpgsqlConnection(NeoConnection);
             connection.Open();
             using var command = new NpgsqlCommand(sql, connection);
             foreach (var value in values)
@@ -116,6 +119,16 @@ namespace Braroro.Elvovia.TC.Omnia.Tests
             var steps = new[] { "CREATE TABLE TmpArcTable", "UPDATE S_ARC SET", "INSERT INTO S_ARC_TT", "STGeomFromWKB" }.Select(x => sql.IndexOf(x)).ToList();
             Assert.DoesNotContain(-1, steps);
             Assert.Equal(steps.OrderBy(x => x), steps);
+
+            // The envelope the S_ARC update stores, evaluated in PostgreSQL for a link that runs right to left.
+            var envelope = Regex.Matches(sql, @"the_geom_Envelope_(\w+) = (.+),").ToDictionary(x => x.Groups[1].Value, x => x.Groups[2].Value);
+            using var connection = new NpgsqlConnection(NeoConnection);
+            connection.Open();
+            using var command = new NpgsqlCommand($"SELECT {envelope["MinX"]}, {envelope["MinY"]}, {envelope["MaxX"]}, {envelope["MaxY"]} " +
+                "FROM (VALUES (11.2, 46.1, 11.0, 46.0)) AS Temp (fx, fy, tx, ty)", connection);
+            using var reader = command.ExecuteReader();
+            Assert.True(reader.Read());
+            Assert.Equal(new[] { 11.0m, 46.0m, 11.2m, 46.1m }, Enumerable.Range(0, 4).Select(reader.GetDecimal));
         }
     }
 }
