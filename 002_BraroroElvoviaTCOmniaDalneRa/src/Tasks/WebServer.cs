@@ -84,6 +84,16 @@ namespace Braroro.Elvovia.TC.Omnia.DalneRa.Tasks
             return Task.CompletedTask;
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            // Stops the web host and frees its port when the service is disposed at shutdown.
+            if (disposing)
+            {
+                this.host.Dispose();
+            }
+        }
+
         #endregion
     }
 }

@@ -33,6 +33,8 @@ namespace Braroro.Elvovia.TC.Omnia.DalneRa.Rest.Contollers
         private readonly IRestAuthentication restAuthentication;
         private readonly IJsonSerializer jsonSerializer;
 
+        private static readonly object LogResponseFileLock = new object();
+
         #endregion
 
         #region Constructors
@@ -66,6 +68,12 @@ namespace Braroro.Elvovia.TC.Omnia.DalneRa.Rest.Contollers
             if (!config.UseAuthentication)
             {
                 return Ok(new AuthenticationToken());
+            }
+
+            // A missing or unreadable body binds no credentials.
+            if (credentials == null)
+            {
+                return BadRequest();
             }
 
             AuthenticationToken authenticationToken = restAuthentication.Authenticate(credentials);
@@ -128,12 +136,22 @@ namespace Braroro.Elvovia.TC.Omnia.DalneRa.Rest.Contollers
                 }
             }
 
+            // A missing or unreadable body binds no list.
+            if (measurements == null)
+            {
+                return BadRequest();
+            }
+
             Logger.Info($"Received {measurements.Count} Measurements");
 
             if (!string.IsNullOrEmpty(this.config.LogResponseFile))
             {
                 // The log file is overwritten with each batch, so it only keeps the latest one.
-                this.jsonSerializer.SerializeFile(this.config.LogResponseFile, measurements, JsonFormat.Indented);
+                // Requests run at the same time write it one after another.
+                lock (LogResponseFileLock)
+                {
+                    this.jsonSerializer.SerializeFile(this.config.LogResponseFile, measurements, JsonFormat.Indented);
+                }
             }
 
             // Subscribers run on a background task, so the caller gets 200 before delivery. Their
