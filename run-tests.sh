@@ -9,7 +9,9 @@ if ! ls /usr/share/postgresql/*/extension/postgis.control >/dev/null 2>&1; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y postgresql postgresql-postgis
 fi
 [ -n "$(pg_lsclusters -h)" ] || pg_createcluster "$(ls /usr/lib/postgresql | sort -V | tail -n 1)" main
-read -r version cluster < <(pg_lsclusters -h | head -n 1 | awk '{print $1, $2}')
+read -r version cluster port < <(pg_lsclusters -h | head -n 1 | awk '{print $1, $2, $3}')
+# A socket lock file left behind by a server that is gone (e.g. a restored machine) stops the start.
+pg_isready -q -p "$port" || rm -f "/var/run/postgresql/.s.PGSQL.$port.lock"
 pg_ctlcluster "$version" "$cluster" start 2>/dev/null || pg_ctlcluster "$version" "$cluster" status >/dev/null
 su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'postgres'\""
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = 'Neo'\"" | grep -q 1 || su postgres -c "createdb Neo"
