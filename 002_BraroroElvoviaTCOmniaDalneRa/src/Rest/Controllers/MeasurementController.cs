@@ -6,7 +6,7 @@ using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
 using Braroro.Elvovia.TC.Omnia.DalneRa.Config;
 using Braroro.Elvovia.TC.Omnia.DalneRa.Rest.Models;
 
-namespace Braroro.Elvovia.TC.Omnia.DalneRa.Rest.Contollers
+namespace Braroro.Elvovia.TC.Omnia.DalneRa.Rest.Controllers
 {
     #region Using Directives
 
