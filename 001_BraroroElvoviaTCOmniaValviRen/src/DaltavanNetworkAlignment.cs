@@ -66,8 +66,8 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen
                                             INNER JOIN {"\"NODE\""} N1 ON N1.id = L.fromnodeno
                                             INNER JOIN {"\"NODE\""} N2 ON N2.id = L.tonodeno;";
             // The database names are fixed here rather than taken from config.
-            postgreSqlLink.Database = "Neo";
-            sqlServerLink.Database = "Mistic";
+            postgreSqlLink.Database = Constants.Neo;
+            sqlServerLink.Database = Constants.Mistic;
             // A command timeout of zero means no limit in SQL Server, so the bulk copy and the
             // updates can run as long as they need.
             sqlServerLink.CommandTimeout = 0;

@@ -24,7 +24,7 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen
 
             // The database is fixed at construction, so every export reads the same PostgreSQL
             // database.
-            this.databaseLink.Database = "Neo";
+            this.databaseLink.Database = Constants.Neo;
         }
 
         protected override Task ExecuteAsync(CancellationToken cancellationToken)
