@@ -86,7 +86,7 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen
                 // The staging table is dropped and rebuilt on every run, so leftovers from a
                 // failed run cannot mix with new rows. Its column order matches the query's
                 // columns for the bulk copy.
-                string sqlServerCreateTableQuery = @"IF (EXISTS (SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = N'TmpArcTable'))
+                string sqlServerQuery = @"IF (EXISTS (SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = N'TmpArcTable'))
                                         BEGIN
                                         DROP TABLE TmpArcTable;
                                         END;
@@ -99,7 +99,7 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen
                                         [ty] [float] NOT NULL,
                                         [geom] [varbinary](max) NULL,
                                         [free_flow_speed] [real] NULL);";
-                sqlServerLink.ExecuteNonQuery(sqlServerCreateTableQuery);
+                sqlServerLink.ExecuteNonQuery(sqlServerQuery);
 
                 Logger.Info("Inserting in TmpArcTable...");
                 // The bulk copy takes the DataTable name as its target table, so this name must
@@ -111,7 +111,7 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen
                 // The envelope columns take the smaller and the larger of the from and to node
                 // coordinates, whichever way the link runs. S_ARC_TT is emptied and refilled, so
                 // vendor links missing from this import lose their row there.
-                sqlServerCreateTableQuery = @"UPDATE S_ARC SET 
+                sqlServerQuery = @"UPDATE S_ARC SET 
                                       S_ARC.length = Temp.length,
                                       S_ARC.the_geom_Envelope_MinX = CASE WHEN Temp.fx < Temp.tx THEN Temp.fx ELSE Temp.tx END,
                                       S_ARC.the_geom_Envelope_MinY = CASE WHEN Temp.fy < Temp.ty THEN Temp.fy ELSE Temp.ty END,
@@ -127,13 +127,13 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen
                                       INNER JOIN S_ARC A ON (TA.id = A.id_arc_vendor)
                                       );
                                       DROP TABLE TmpArcTable;";
-                sqlServerLink.ExecuteNonQuery(sqlServerCreateTableQuery);
+                sqlServerLink.ExecuteNonQuery(sqlServerQuery);
 
                 Logger.Info("Updating geometries...");
                 // This runs over every S_ARC row with a geometry, not only rows changed in this
                 // run. It reads the WKB as SRID 4326 and MakeValid repairs invalid shapes.
-                sqlServerCreateTableQuery = $@"UPDATE S_ARC SET the_geom_native = (geometry::STGeomFromWKB(the_geom, 4326)).MakeValid() WHERE the_geom is not null";
-                sqlServerLink.ExecuteNonQuery(sqlServerCreateTableQuery);
+                sqlServerQuery = $@"UPDATE S_ARC SET the_geom_native = (geometry::STGeomFromWKB(the_geom, 4326)).MakeValid() WHERE the_geom is not null";
+                sqlServerLink.ExecuteNonQuery(sqlServerQuery);
             }
 
             Logger.Info($"Converted {count} Links");

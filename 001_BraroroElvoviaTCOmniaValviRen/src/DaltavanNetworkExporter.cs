@@ -81,8 +81,8 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen
 
             try
             {
-                var status = databaseLink.ExecuteScalarObj(commandText);
-                fileHelper.WriteToFile(fileHelper.Combine(config.ExportFolder, config.ExportNodeFile), status as string);
+                var jsonExport = databaseLink.ExecuteScalarObj(commandText);
+                fileHelper.WriteToFile(fileHelper.Combine(config.ExportFolder, config.ExportNodeFile), jsonExport as string);
             }
             catch (Exception ex)
             {
@@ -109,8 +109,8 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen
 
             try
             {
-                var status = databaseLink.ExecuteScalarObj(commandText);
-                fileHelper.WriteToFile(fileHelper.Combine(config.ExportFolder, config.ExportLinkFile), status as string);
+                var jsonExport = databaseLink.ExecuteScalarObj(commandText);
+                fileHelper.WriteToFile(fileHelper.Combine(config.ExportFolder, config.ExportLinkFile), jsonExport as string);
             }
             catch (Exception ex)
             {
@@ -134,8 +134,8 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen
 
             try
             {
-                var status = databaseLink.ExecuteScalarObj(commandText);
-                fileHelper.WriteToFile(fileHelper.Combine(config.ExportFolder, config.ExportTurnFile), status as string);
+                var jsonExport = databaseLink.ExecuteScalarObj(commandText);
+                fileHelper.WriteToFile(fileHelper.Combine(config.ExportFolder, config.ExportTurnFile), jsonExport as string);
             }
             catch (Exception ex)
             {

@@ -45,19 +45,19 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network {
         throw new Exception("No geometry found");
       }
 
-      var attribute = area.Attributes;
+      var attributes = area.Attributes;
       foreach (var expectedAttribute in ExpectedAttributes) {
         string key = expectedAttribute.Key;
         Type expectedAttributeType = expectedAttribute.Value;
 
-        if (!attribute.Exists(key)) {
+        if (!attributes.Exists(key)) {
           throw new Exception("No attribute " + key + " found");
         }
 
         // A null value passes for any expected type; only a non-null value of another runtime type
         // is rejected, for example an int "id" where long is expected.
-        if (attribute[key] != null && attribute.GetType(key) != expectedAttributeType) {
-          throw new Exception($"Attribute type {key} not recognized. Expected {expectedAttributeType}, get {attribute.GetType(key)} ");
+        if (attributes[key] != null && attributes.GetType(key) != expectedAttributeType) {
+          throw new Exception($"Attribute type {key} not recognized. Expected {expectedAttributeType}, get {attributes.GetType(key)} ");
         }
       }
     }

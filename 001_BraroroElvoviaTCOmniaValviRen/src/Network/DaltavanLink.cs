@@ -102,19 +102,19 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network {
         throw new Exception("No geometry found");
       }
 
-      var attribute = link.Attributes;
+      var attributes = link.Attributes;
       foreach (var expectedAttribute in ExpectedAttributes) {
         string key = expectedAttribute.Key;
         Type expectedAttributeType = expectedAttribute.Value;
 
-        if (!attribute.Exists(key)) {
+        if (!attributes.Exists(key)) {
           throw new Exception($"No attribute '{key}' found");
         }
 
         // The type comparison is exact, so a whole-number length read as long instead of double
         // fails, while a null value passes.
-        if (attribute[key] != null && attribute.GetType(key) != expectedAttributeType) {
-          throw new Exception($"Attribute type '{key}' not recognized. Expected {expectedAttributeType}, get {attribute.GetType(key)} ");
+        if (attributes[key] != null && attributes.GetType(key) != expectedAttributeType) {
+          throw new Exception($"Attribute type '{key}' not recognized. Expected {expectedAttributeType}, get {attributes.GetType(key)} ");
         }
       }
     }

@@ -225,13 +225,13 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network
                     }
                     turn.Via = viaNodeId;
 
-                    var toLink = Convert.ToInt64(feat.Attributes["tolinkno"]);
-                    if (!links.ContainsKey(toLink))
+                    var toLinkId = Convert.ToInt64(feat.Attributes["tolinkno"]);
+                    if (!links.ContainsKey(toLinkId))
                     {
-                        Logger.Warn($"Turn {id} To link {toLink} not found");
+                        Logger.Warn($"Turn {id} To link {toLinkId} not found");
                         continue;
                     }
-                    turn.To = toLink;
+                    turn.To = toLinkId;
                     retVal.Add(id, turn);
                     count++;
                 }

@@ -55,22 +55,22 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network
                 throw new Exception("No geometry found");
             }
 
-            var feature = node.Attributes;
+            var attributes = node.Attributes;
             foreach (var attribute in ExpectedAttributes)
             {
                 string key = attribute.Key;
                 Type type = attribute.Value;
 
-                if (!feature.Exists(key))
+                if (!attributes.Exists(key))
                 {
                     throw new Exception("No attribute '" + key + "' found");
                 }
                 // The type must match exactly. For example, an id stored as int instead of long
                 // fails.
-                if (feature[key] != null && feature.GetType(key) != type)
+                if (attributes[key] != null && attributes.GetType(key) != type)
                 {
                     throw new Exception(
-                        $"Attribute type '{key}' not recognized. Expected {type}, get {feature.GetType(key)} ");
+                        $"Attribute type '{key}' not recognized. Expected {type}, get {attributes.GetType(key)} ");
                 }
             }
         }

@@ -45,14 +45,14 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network {
       ExportToFile(exportTurnPath, ExportTurns(internalData));
     }
 
-    private void ExportToFile(string filePath, FeatureCollection feature) {
+    private void ExportToFile(string filePath, FeatureCollection featureCollection) {
       // This sets Newtonsoft's process-wide default settings on every call, so it also changes the
       // formatting of any other JsonConvert use in the process.
       JsonConvert.DefaultSettings = () => new JsonSerializerSettings { Formatting = Formatting.Indented};
       var serializer = GeoJsonSerializer.Create();
       // The StreamWriter overwrites an existing file at this path.
       using (TextWriter writer = new StreamWriter(filePath)) {
-        serializer.Serialize(writer, feature);
+        serializer.Serialize(writer, featureCollection);
       }
     }
 

@@ -31,7 +31,7 @@ namespace Braroro.Elvovia.TC.Omnia.DalneRa.Tasks
 
         public WebServer(ICrypter security, 
                          IKestrelConfig configuration,
-                         IEventCarrier service,
+                         IEventCarrier eventCarrier,
                          IRestAuthentication restServerAuthentication,
                          IJsonSerializer jsonSerializer)
         {
@@ -64,7 +64,7 @@ namespace Braroro.Elvovia.TC.Omnia.DalneRa.Tasks
                     });
                     // These instances are registered so the controller can take them from its
                     // constructor.
-                    c.AddSingleton(service);
+                    c.AddSingleton(eventCarrier);
                     c.AddSingleton(restServerAuthentication);
                     c.AddSingleton(configuration);
                     c.AddSingleton(jsonSerializer);
