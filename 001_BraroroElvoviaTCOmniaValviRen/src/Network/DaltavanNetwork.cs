@@ -58,9 +58,7 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network
             // The whole file is read into one string before parsing.
             string file = fileHelper.LoadFile<string>(filePath);
             GeoJsonReader reader = new GeoJsonReader();
-            FeatureCollection content = reader.Read<FeatureCollection>(file);
-
-            return content;
+            return reader.Read<FeatureCollection>(file);
         }
 
         private Dictionary<long, DaltavanArea> ImportAreas(FeatureCollection areas)

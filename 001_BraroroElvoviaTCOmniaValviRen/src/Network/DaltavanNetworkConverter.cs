@@ -45,7 +45,7 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network
             // carriageways.
             converted.Turns = ConvertTurns(inputData.Turns, converted, systemUid);
 
-            InternalData result = new InternalData(systemUid, "DALTAVAN")
+            return new InternalData(systemUid, "DALTAVAN")
             {
                 Areas = converted.Areas.ToDictionary(n => n.Value.Uid, n => n.Value),
                 Nodes = converted.Intersections.ToDictionary(n => n.Value.Uid, n => n.Value),
@@ -53,8 +53,6 @@ namespace Braroro.Elvovia.TC.Omnia.ValviRen.Network
                 Carriageways = converted.Carriageways.ToDictionary(n => n.Value.Uid, n => n.Value),
                 Turns = converted.Turns.ToDictionary(n => n.Value.Uid, n => n.Value)
             };
-
-            return result;
         }
 
         /// <summary>

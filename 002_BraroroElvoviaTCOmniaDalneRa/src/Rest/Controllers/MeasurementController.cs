@@ -104,7 +104,7 @@ namespace Braroro.Elvovia.TC.Omnia.DalneRa.Rest.Controllers
                 }
 
                 // Each request calls the identity server; tokens are not cached.
-                if (!restAuthentication.CheckAuthentication((string) Request.Headers[TokenKey]))
+                if (!restAuthentication.CheckAuthentication(Request.Headers[TokenKey]))
                 {
                     return StatusCode(401);
                 }
@@ -130,7 +130,7 @@ namespace Braroro.Elvovia.TC.Omnia.DalneRa.Rest.Controllers
                     return StatusCode(401);
                 }
 
-                if (!restAuthentication.CheckAuthentication((string) Request.Headers[TokenKey]))
+                if (!restAuthentication.CheckAuthentication(Request.Headers[TokenKey]))
                 {
                     return StatusCode(401);
                 }
