@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Builds everything and runs all tests. PostgreSQL with PostGIS is installed from Debian's packages when missing
-# and started on localhost; the "Neo" database gets the schema in 001_BraroroElvoviaTCOmniaValviRen/Neo.sql.
+# and started on localhost; the "Neo" database gets the schema in BraroroElvoviaTCOmniaValviRen/Neo.sql.
 set -euo pipefail
 cd "$(dirname "$0")"
 
@@ -15,6 +15,6 @@ pg_isready -q -p "$port" || rm -f "/var/run/postgresql/.s.PGSQL.$port.lock"
 pg_ctlcluster "$version" "$cluster" start 2>/dev/null || pg_ctlcluster "$version" "$cluster" status >/dev/null
 su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'postgres'\""
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = 'Neo'\"" | grep -q 1 || su postgres -c "createdb Neo"
-su postgres -c "psql -q -d Neo" < 001_BraroroElvoviaTCOmniaValviRen/Neo.sql
+su postgres -c "psql -q -d Neo" < BraroroElvoviaTCOmniaValviRen/Neo.sql
 
 dotnet test BraroroElvoviaTCOmnia.slnx
